@@ -43,8 +43,8 @@ public static class Braki
             miesiaceWstecz,
             wszystkie,
             dniOstrzezenia,
-            WymaganychZS: wz.Count,
-            WymaganychZP: wz
+            PominietePozycje: wz.Count,
+            PominieteZlecenia: wz
                 .Select(z => z.IdZlecenia)
                 .Distinct()
                 .Count(),
@@ -162,13 +162,13 @@ public static class Braki
             WyrobKod: p.Requirement.WyrobKod,
             WyrobNazwa: p.Requirement.WyrobNazwa,
             p.Requirement.Czynnosc,
-            Data: p.Requirement.Termin,
+            Termin: p.Requirement.Termin,
             Ilosc: p.Requirement.Ilosc,
             ZeStanu: p.ZeStanu,
             ZzNaCzas: p.ZzNaCzas,
             ZzZaPozno: p.ZzZaPozno,
             Brak: p.Reszta,
-            Status: p.Reszta > 0 ? "BRAK"
+            Kategoria: p.Reszta > 0 ? "BRAK"
                 : p.ZzZaPozno > 0 ? "ZA_POZNO"
                 : p.ZzNaCzas > 0 ? "ZZ" : "STAN",
             NumerZS: p.Requirement.NumerZS,
@@ -192,31 +192,31 @@ public static class Braki
             Kod: w0.Kod,
             Nazwa: w0.Nazwa,
             Jm: w0.Jm,
-            TwrTyp: w0.TwrTyp,
-            StanRazem: w0.StanRazem,
-            StanMagazyn1: w0.StanMag1,
-            StanMagazyn2: w0.StanMag2,
-            StanDzierzawa: w0.StanMag3,
-            Zamowione: dostawy.Sum(d => d.OrderLine.Ilosc),
-            Wymagane: wyniki.Sum(p => p.Ilosc),
+            Typ: w0.TwrTyp,
+            Stan: w0.StanRazem,
+            StanMag1: w0.StanMag1,
+            StanMag2: w0.StanMag2,
+            StanMag3: w0.StanMag3,
+            WDrodze: dostawy.Sum(d => d.OrderLine.Ilosc),
+            Potrzeba: wyniki.Sum(p => p.Ilosc),
             Brak: brak,
-            ZzZaPozno: poTerminie,
+            ZaPozno: poTerminie,
             Status: status,
-            PierwszyBrak: pierwsza?.Termin,
+            BrakujeOd: pierwsza?.Termin,
             wyniki.Select(p => p.IdPozycji).Distinct().Count(),
             Pozycje: wyniki,
-            Dostawy: dostawy.Select(d => new BrakZamowienie(
+            Zamowienia: dostawy.Select(d => new BrakZamowienie(
                 IdZamowienia: d.OrderLine.IdZamowienia,
                 Lp: d.OrderLine.Lp,
                 NumerZZ: d.OrderLine.NumerZZ,
                 Dostawca: d.OrderLine.Dostawca,
                 DostawcaNazwa: d.OrderLine.DostawcaNazwa,
-                Data: d.OrderLine.DataRealizacji,
+                DataRealizacji: d.OrderLine.DataRealizacji,
                 Ilosc: d.OrderLine.Ilosc,
                 PoTerminie: d.PoTerminie,
                 ZaPozno: d.ZaPozno))
                 .ToList(),
-            PodrzedneWyrobu: podrzedne);
+            ZleceniaPodrzedne: podrzedne);
     }
 
 }

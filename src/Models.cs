@@ -1,21 +1,6 @@
 namespace MesZarzadzanie;
 
 /// <summary>
-/// Pojedyncza pozycja zapotrzebowania produkcyjnego dla brakow.
-/// </summary>
-public sealed record BrakZapotrzebowanie(
-    int TwrId,
-    string Kod,
-    string Nazwa,
-    string NumerZP,
-    int IdPozycji,
-    int Stan,
-    string? DateStart,
-    string? DateEnd,
-    string? DataWyst
-);
-
-/// <summary>
 /// Wiersz pozycji zamowienia dostawcy z sumami ilosci.
 /// </summary>
 public sealed record BrakZamowienieWiersz(
