@@ -84,7 +84,7 @@ public sealed class Serwer : IDisposable
                 {
                     0x12 => Prelogin(),
                     0x10 => Logowanie(),
-                    0x01 => Wykonaj(Encoding.Unicode.GetString(d, BitConverter.ToInt32(d, 0), d.Length - BitConverter.ToInt32(d, 0)), [], false),
+                    0x01 => Wykonaj(Encoding.Unicode.GetString(d.AsSpan(BitConverter.ToInt32(d, 0))), [], false),
                     0x03 => Rpc(d),
                     0x06 => Tokeny(w => Done(w, 0xFD, 0x20, 0)),     // attention: potwierdzenie
                     _ => throw new IOException($"Nieobsługiwany pakiet TDS {typ:X2}"),
