@@ -141,7 +141,7 @@ public sealed class Repozytorium
         var trafienia = await CzytajAsync(con, "11_wyszukiwanie_towaru.sql", p =>
         {
             p.Add("@Szukaj", System.Data.SqlDbType.NVarChar, 200).Value = szukaj;
-            p.Add("@Wzorzec", System.Data.SqlDbType.NVarChar, 200).Value = Filtr(szukaj);
+            p.Add("@Wzorzec", System.Data.SqlDbType.NVarChar, 600).Value = Filtr(szukaj);
             // Asks for one row more than the limit so that a truncated result can be detected. For
             // example, limit 50 requests 51 rows; if 51 come back, 50 are returned with the
             // truncation flag set.
@@ -201,9 +201,9 @@ public sealed class Repozytorium
 
     private static void DodajFiltry(SqlParameterCollection p, string? numer, string? kontrahent, string? wyrob)
     {
-        p.Add("@FiltrNumer", System.Data.SqlDbType.NVarChar, 200).Value = Filtr(numer);
-        p.Add("@FiltrKontrahent", System.Data.SqlDbType.NVarChar, 200).Value = Filtr(kontrahent);
-        p.Add("@FiltrWyrob", System.Data.SqlDbType.NVarChar, 200).Value = Filtr(wyrob);
+        p.Add("@FiltrNumer", System.Data.SqlDbType.NVarChar, 600).Value = Filtr(numer);
+        p.Add("@FiltrKontrahent", System.Data.SqlDbType.NVarChar, 600).Value = Filtr(kontrahent);
+        p.Add("@FiltrWyrob", System.Data.SqlDbType.NVarChar, 600).Value = Filtr(wyrob);
     }
 
     /// <summary>Pusty filtr to <c>DBNull</c>; znaki specjalne LIKE są ujmowane w nawiasy kwadratowe.</summary>
@@ -215,7 +215,7 @@ public sealed class Repozytorium
         if (t.Length > 200) t = t[..200];
         // "[" must be escaped first. Otherwise the brackets added for "%" and "_" would be escaped
         // again. Example: "5%_[" becomes "5[%][_][[]". Trimming and the 200-character cut happen
-        // before escaping, so the escaped text can be longer than 200.
+        // before escaping, so the escaped text can be up to 600 long, the size of the parameters.
         return t.Replace("[", "[[]").Replace("%", "[%]").Replace("_", "[_]");
     }
 

@@ -1,7 +1,7 @@
 -- Aktywne pozycje ZP (PZL_Stan 1, 2) z liczbą surowców, braków i oczekujących na dostawę.
 -- Status surowca jak w 02: pokryty stanem / czeka na ZZ / brak (wobec potrzeby całego zlecenia).
-DECLARE @DataOd date = NULL, @DataDo date = NULL, @PzeId int = NULL, @FiltrNumer nvarchar(200) = NULL,
-    @FiltrKontrahent nvarchar(200) = NULL, @FiltrWyrob nvarchar(200) = NULL, @Mag1 int = 1, @Mag2 int = 2, @Mag3 int = 3;
+DECLARE @DataOd date = NULL, @DataDo date = NULL, @PzeId int = NULL, @FiltrNumer nvarchar(600) = NULL,
+    @FiltrKontrahent nvarchar(600) = NULL, @FiltrWyrob nvarchar(600) = NULL, @Mag1 int = 1, @Mag2 int = 2, @Mag3 int = 3;
 /*@@ZAPYTANIE@@*/
 WITH stan AS (
     SELECT TwZ_TwrNumer AS TwrId, SUM(TwZ_Ilosc) AS Razem FROM CDN.TwrZasoby

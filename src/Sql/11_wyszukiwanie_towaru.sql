@@ -1,6 +1,6 @@
 -- Towary wg kodu, nazwy lub EAN: trafienie 1 = dokładny kod lub EAN, 2 = początek kodu, 3 = gdziekolwiek;
 -- stan w skonfigurowanych magazynach; najwyżej @Limit wierszy.
-DECLARE @Szukaj nvarchar(200) = N'sruba', @Wzorzec nvarchar(200) = N'sruba', @Limit int = 31,
+DECLARE @Szukaj nvarchar(200) = N'sruba', @Wzorzec nvarchar(600) = N'sruba', @Limit int = 31,
     @Mag1 int = 1, @Mag2 int = 2, @Mag3 int = 3;
 /*@@ZAPYTANIE@@*/
 WITH stan AS (
