@@ -3,7 +3,7 @@ namespace MesZarzadzanie;
 public static class Braki
 {
     // Typ towaru (Twr_Typ), dla którego uwzględniane są dostawy (ZZ).
-    const int TypWlasciciel = 1;
+    const int TypTowar = 1;
 
     // Rdzeń: z surowego odczytu buduje raport.
     // "Wszystkie" = bez filtra dat; inaczej miesiące wstecz.
@@ -22,7 +22,7 @@ public static class Braki
             granica is { } g && z.Termin.GetValueOrDefault(dzis) < g;
 
         // Rows before the cutoff are only counted in the report and get no allocation.
-        var wz = dane.Zapotrzebowanie.Where(IsBeforeCutoff).ToList();
+        var pominiete = dane.Zapotrzebowanie.Where(IsBeforeCutoff).ToList();
         // A lookup yields an empty sequence for a material with no rows, so no key check is
         // needed.
         var zamowieniaPoSurowcu = dane.Zamowienia.ToLookup(z => z.TwrId);
@@ -43,8 +43,8 @@ public static class Braki
             miesiaceWstecz,
             wszystkie,
             dniOstrzezenia,
-            PominietePozycje: wz.Count,
-            PominieteZlecenia: wz
+            PominietePozycje: pominiete.Count,
+            PominieteZlecenia: pominiete
                 .Select(z => z.IdZlecenia)
                 .Distinct()
                 .Count(),
@@ -110,7 +110,7 @@ public static class Braki
             .ToList();
         // Only materials of this type receive deliveries. For others, only stock covers the
         // requirements.
-        var dostawy = w0.TwrTyp == TypWlasciciel
+        var dostawy = w0.TwrTyp == TypTowar
             ? zz.Select(z => new Dostawa(z, dzis))
                 .OrderBy(d => d.Efektywna)
                 .ThenBy(d => d.OrderLine.IdZamowienia)
@@ -134,10 +134,10 @@ public static class Braki
             {
                 if (p.Reszta <= 0) break;
                 if (d.Zostalo <= 0 || d.Efektywna > p.Termin) continue;
-                decimal pu = Math.Min(d.Zostalo, p.Reszta);
-                p.ZzNaCzas += pu;
-                p.Reszta -= pu;
-                d.Zostalo -= pu;
+                decimal przydzial = Math.Min(d.Zostalo, p.Reszta);
+                p.ZzNaCzas += przydzial;
+                p.Reszta -= przydzial;
+                d.Zostalo -= przydzial;
             }
         }
 
@@ -148,10 +148,10 @@ public static class Braki
             {
                 if (p.Reszta <= 0) break;
                 if (d.Zostalo <= 0) continue;
-                decimal pu = Math.Min(d.Zostalo, p.Reszta);
-                p.ZzZaPozno += pu;
-                p.Reszta -= pu;
-                d.Zostalo -= pu;
+                decimal przydzial = Math.Min(d.Zostalo, p.Reszta);
+                p.ZzZaPozno += przydzial;
+                p.Reszta -= przydzial;
+                d.Zostalo -= przydzial;
                 d.ZaPozno = true;
             }
 
